@@ -96,9 +96,7 @@ public class Bullet {
         // The arc peaks at flyHeight at half of flyTime and returns to 0 at flyTime.
         float mh = Mathf.Sin(Mathf.PI * time / this.flyTime) * this.flyHeight;
         tVector3.x = mfromX + mx;
-        // Y leaves out the start height: it is arc height plus the Y change only, so the start Y
-        // offset is not added.
-        tVector3.y = mh + my;
+        tVector3.y = mfromY + my + mh;
         tVector3.z = mfromZ + mz;
         this.selfTransform.position = tVector3;
     }

@@ -218,7 +218,7 @@ end
     /// <param name="func"></param>
     /// <param name="args"></param>
     /// <returns></returns>
-    public static object[] CallFunction(LuaFunction func, object[] args)
+    public static object[] CallFunction(LuaFunction func, params object[] args)
     {
         return mLua.callFunction(func, args);
     }

@@ -1,0 +1,9 @@
+/// <summary>A grid cell.</summary>
+public class Point {
+	public int X;
+	public int Y;
+	public Point(int x, int y) {
+		X = x;
+		Y = y;
+	}
+}
