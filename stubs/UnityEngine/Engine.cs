@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
         internal static bool inFrame;
         static AsyncOperation levelOp;
-        static int level;
+        static int level, levelFrame;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         public static void Frame()
@@ -50,7 +50,7 @@ namespace UnityEngine
                     pendingDestroy.Clear();
                     foreach (var o in list) DestroyNow(o);
                 }
-                if (levelOp != null)
+                if (levelOp != null && levelFrame < FrameCount)
                 {
                     var op = levelOp;
                     levelOp = null;
@@ -93,6 +93,7 @@ namespace UnityEngine
         internal static AsyncOperation LoadLevel(int index)
         {
             level = index;
+            levelFrame = FrameCount;
             return levelOp = new AsyncOperation();
         }
 
