@@ -160,7 +160,7 @@ public class PathFindManager
                 {
                     Offset(b, -width);
                 }
-                else if (way1[lenWay1-2] > width)
+                else if (way1[lenWay1-2] >= width)
                 {
                     Offset(b, width);
                 }
@@ -168,7 +168,7 @@ public class PathFindManager
                 {
                     Offset(way2, -width);
                 }
-                else if (b[lenBWay-2] > width)
+                else if (b[lenBWay-2] >= width)
                 {
                     Offset(way2, width);
                 }
@@ -188,7 +188,7 @@ public class PathFindManager
                 {
                     Offset(way2, -width);
                 }
-                else if (way1[lenWay1 - 2] > width)
+                else if (way1[lenWay1 - 2] >= width)
                 {
                     Offset(way2, width);
                 }
