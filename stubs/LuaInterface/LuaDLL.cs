@@ -62,11 +62,13 @@ namespace LuaInterface
         public static void lua_getglobal(IntPtr L, string name) { lua_getfield(L, LUA_GLOBALSINDEX, name); }
         public static void lua_setglobal(IntPtr L, string name) { lua_setfield(L, LUA_GLOBALSINDEX, name); }
 
+        // As the C API: the string ends at its first zero byte.
         public static void lua_pushstring(IntPtr L, string s)
         {
             if (s == null) { lua_pushnil(L); return; }
             byte[] b = Encoding.UTF8.GetBytes(s);
-            lua_pushlstring(L, b, (UIntPtr)b.Length);
+            int n = Array.IndexOf(b, (byte)0);
+            lua_pushlstring(L, b, (UIntPtr)(n < 0 ? b.Length : n));
         }
 
         public static string lua_tostring(IntPtr L, int idx)
