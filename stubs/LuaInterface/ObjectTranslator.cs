@@ -330,6 +330,7 @@ return function(f) return function(...) return check(f(...)) end end,
                     {
                         double d = LuaDLL.lua_tonumber(L, idx);
                         bool floating = u == typeof(double) || u == typeof(float) || u == typeof(decimal);
+                        if (!floating && (d < Convert.ToDouble(u.GetField("MinValue").GetValue(null)) || d > Convert.ToDouble(u.GetField("MaxValue").GetValue(null)))) return 0;
                         return floating ? (d == Math.Floor(d) ? 3 : 4) : (d == Math.Floor(d) ? 4 : 1);
                     }
                     return u.IsEnum ? 2 : obj ? 1 : 0;
