@@ -17,15 +17,13 @@ public class SeagullList : MonoBehaviour {
 			if (seagull == null || seagull.Equals(null)) {
 				continue;
 			}
-			Vector3 offset = offsetList[i];
-			seagull.transform.position = new Vector3(heroPosition.x + offset.x, heroPosition.y + offset.y, heroPosition.z + offset.z);
+			seagull.transform.position = heroPosition + offsetList[i];
 		}
 	}
 
 	public void AddSeagull(GameObject seagull) {
-		Vector3 position = seagull.transform.position;
 		seagullList.Add(seagull);
-		offsetList.Add(new Vector3(position.x - heroPosition.x, position.y - heroPosition.y, position.z - heroPosition.z));
+		offsetList.Add(seagull.transform.position - heroPosition);
 	}
 
 	public void SetHeroPosition(float x, float y, float z) {

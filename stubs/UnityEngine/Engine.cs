@@ -17,7 +17,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> routines = new List<Coroutine>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
-        internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
         internal static bool inFrame;
         static AsyncOperation levelOp;
         static int level, levelFrame;
@@ -32,11 +31,13 @@ namespace UnityEngine
             {
                 foreach (var b in pendingStart.ToArray())
                 {
-                    if (!b.destroyed && !(b.enabled && b.gameObject.activeInHierarchy)) continue;
-                    pendingStart.Remove(b);
-                    if (b.destroyed) continue;
-                    b.started = true;
-                    Send(b, "Start");
+                    if (b.destroyed) pendingStart.Remove(b);
+                    else if (b.enabled && b.gameObject.activeInHierarchy)
+                    {
+                        pendingStart.Remove(b);
+                        b.started = true;
+                        Send(b, "Start");
+                    }
                 }
                 Broadcast("Update");
                 Broadcast("FixedUpdate");
@@ -55,7 +56,7 @@ namespace UnityEngine
                     var op = levelOp;
                     levelOp = null;
                     foreach (var g in objects.ToArray())
-                        if (!g.destroyed && (object)g.transform.parent == null && !kept.Contains(g)) DestroyNow(g);
+                        if (!g.destroyed && (object)g.transform.parent == null ) DestroyNow(g);
                     LevelLoader?.Invoke(level);
                     op.isDone = true;
                     op.progress = 1;
@@ -79,7 +80,6 @@ namespace UnityEngine
             pendingStart.Clear();
             routines.Clear();
             pendingDestroy.Clear();
-            kept.Clear();
             levelOp = null;
             Application.handler = null;
             Time.time = 0;

@@ -34,12 +34,6 @@ namespace UnityEngine
             if ((object)obj != null) Engine.Destroy(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var g = target as GameObject ?? (target as Component)?.gameObject;
-            if ((object)g != null) Engine.kept.Add(g);
-        }
-
         public override bool Equals(object other)
         {
             if (other == null) return destroyed;
@@ -262,7 +256,6 @@ namespace UnityEngine
         {
             if (w is WWW www) return www.isDone;
             if (w is AsyncOperation op) return op.isDone;
-            if (w is Coroutine c) return c.finished;
             return true;
         }
     }
@@ -302,9 +295,6 @@ namespace UnityEngine
             _parent = p;
             p?.children.Add(this);
         }
-
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void Rotate(float xAngle, float yAngle, float zAngle)
         {
