@@ -6,9 +6,9 @@ public class Astar {
     /// <summary>地图数据 每格0表示可走,1表示障碍</summary>
 	public byte[] mGrid;
     /// <summary>表示搜索节点为Open状态</summary>
-	private byte mOpenNodeValue = 1;
+	private int mOpenNodeValue = 1;
     /// <summary>表示搜索节点为Close状态</summary>
-	private byte mCloseNodeValue = 2;
+	private int mCloseNodeValue = 2;
     /// <summary>启发函数向下取整的系统</summary>
 	private int mHEstimate = 2;
     /// <summary>地图宽</summary>
@@ -164,12 +164,11 @@ public class Astar {
                 for (int i = 0; i < 8; i++) {
                     int gridX = tmpX + mDirection[i, 0];
                     int gridY = tmpY + mDirection[i, 1];
-                    // Wrapped X values are not normalised here, so -1 and width-1 are different
-                    // keys and the same cell can have two records.
-                    int triKey = gridY * mGridWidth + gridX;
+                    // Wrapped X values are normalised in the key, so -1 and width-1 share one record.
+                    int triKey = gridY * mGridWidth + (gridX + mGridWidth) % mGridWidth;
                     int[] triGrid = GetCalcGrid(triKey);
-                    //计算出的Grid超过地图的Y值(0之前地图是从左下方开始计算的 后来改成右上方开始)
-                    if (gridY <= 0 || gridY >= mGridHeight) {
+                    //计算出的Grid超过地图的Y值
+                    if (gridY < 0 || gridY >= mGridHeight) {
                         continue;
                     } else if (!CouldWalk(gridX, gridY)) {
                         continue;
@@ -216,7 +215,7 @@ public class Astar {
         if (mFound) {
             var tmpX = end.X;
             var tmpY = end.Y;
-            var g = GetCalcGrid(end.Y * mGridWidth + end.X);
+            var g = GetCalcGrid(end.Y * mGridWidth + (end.X + mGridWidth) % mGridWidth);
             List<int> list = new List<int>();
             // Follows parent links from the goal back to the start, adding Y before X for each
             // cell.
@@ -226,7 +225,7 @@ public class Astar {
                 tmpX = g[2];
                 tmpY = g[3];
 
-                g = GetCalcGrid(tmpY * mGridWidth + tmpX);
+                g = GetCalcGrid(tmpY * mGridWidth + (tmpX + mGridWidth) % mGridWidth);
             }
 
             list.Add(tmpY);
@@ -257,8 +256,7 @@ public class Astar {
 	}
 
 	public bool ValidIndex(int x, int y) {
-		// Inclusive upper bounds also accept x == width and y == height.
-		if(x <0 || x > mGridWidth || y < 0 || y > mGridHeight ) {
+		if(x <0 || x >= mGridWidth || y < 0 || y >= mGridHeight ) {
 			return false;
 		}
 		return true;

@@ -478,8 +478,7 @@ public class BaseManager
         String tMatName = LuaDLL.lua_tostring(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
         tRenderer.Play(tMatName);
-        // Returns 1 although nothing is pushed after the pop.
-        return 1;
+        return 0;
     }
 
 
@@ -674,8 +673,8 @@ public class BaseManager
     }
 
 	/// <summary>
-	/// Arguments are prefab, reference transform and parent. The clone is parented first, so the
-	/// values copied afterwards are local to tParent.
+	/// Arguments are prefab, reference transform and parent. The clone is parented first, then takes
+	/// tMe's world position and tMe's local scale and rotation.
 	/// </summary>
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
 	private static int InstantiateInParent(IntPtr luaState)
@@ -689,8 +688,7 @@ public class BaseManager
         Transform tPT = tObj.transform;
 		tPT.parent = tParent;
 		tPT.localScale = tMe.localScale;
-		// The world position of tMe is used as the clone's local position.
-		tPT.localPosition = tMe.position;
+		tPT.position = tMe.position;
 		tPT.localRotation = tMe.localRotation;
         
 		Lua.pushnetobject(luaState, tObj);

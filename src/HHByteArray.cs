@@ -90,8 +90,8 @@ public class HHByteArray{
         mEnd += l;
     }
     /// <summary>
-    /// Reads up to and including the first 0 byte, so the terminator is consumed. With no
-    /// terminator it takes everything up to mEnd.
+    /// Reads up to and including the first 0 byte, so the terminator is consumed but left out of
+    /// the string. With no terminator it takes everything up to mEnd.
     /// </summary>
     public string ReadUTF() {
         int len = 0;
@@ -101,7 +101,7 @@ public class HHByteArray{
                 break;
             }
         }
-        string str = System.Text.Encoding.UTF8.GetString(mByte, mStart, len);
+        string str = System.Text.Encoding.UTF8.GetString(mByte, mStart, len).TrimEnd('\0');
         mStart += len;
         return str;
     }

@@ -49,7 +49,7 @@ public class HHLoader {
 
     public object mainAsset {
         get {
-            if (mWWW != null && mWWW.isDone) {
+            if (mWWW != null && mWWW.isDone && mWWW.assetBundle != null) {
                 return mWWW.assetBundle.mainAsset;
             }
             if (mAssetBundle != null && mAssetBundle.isDone) {

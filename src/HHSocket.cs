@@ -54,6 +54,8 @@ public class HHSocket
 		try
 		{
 			IsConnecting = true;
+			// A closed or failed socket cannot connect again, so a new one takes its place.
+			if (!mSocket.Connected) mSocket = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
 			mSocket.BeginConnect(ip, port, ConnectCallback, mSocket);
 			Action act = () =>
 			{

@@ -147,7 +147,7 @@ public class LoginManager : MonoBehaviour
         for (int i = loadStar ; i < end && Config.platform != null; i++)
 		{
 			string[] info2 = versions[i].Split("|".ToCharArray());
-			if (info2 [1].Equals (MustLoad))
+			if (info2.Length > 1 && info2 [1].Equals (MustLoad))
 				needLoadList.Add (info2 [0]);
 		}
         www.Dispose();
@@ -156,7 +156,7 @@ public class LoginManager : MonoBehaviour
 		Directory.CreateDirectory(Config.ResPath);
     
 
-		FileStream fileSteam = File.Open(Config.ResPath + "newResList", FileMode.Append);
+		using FileStream fileSteam = File.Open(Config.ResPath + "newResList", FileMode.Append);
 
 
         for (CurrentLoadIndex = 0; CurrentLoadIndex < needLoadList.Count; CurrentLoadIndex++)
@@ -214,7 +214,7 @@ public class LoginManager : MonoBehaviour
 					byte[] resBytes = Encoding.UTF8.GetBytes(resPath);
 					fileSteam.Write(resBytes, 0, resBytes.Length);
 					//保存文件
-					FileStream fileStream = new FileStream(Config.ResPath + path + "/" + fileName, FileMode.Create);
+					using FileStream fileStream = new FileStream(Config.ResPath + path + "/" + fileName, FileMode.Create);
 					fileStream.Write(bytes, offset, fileSize);
 					fileStream.Close();
                     

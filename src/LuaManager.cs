@@ -54,6 +54,7 @@ end
 				mAssetBundle = AssetBundle.CreateFromMemory(mBytes);
                 yield return mAssetBundle;
                 mLuaBytes = (mAssetBundle.assetBundle.mainAsset as TextAsset).bytes;
+                mAssetBundle.assetBundle.Unload(false);
             }
             else
             {
@@ -67,6 +68,7 @@ end
 				mAssetBundle = AssetBundle.CreateFromMemory(mBytes);
                 yield return mAssetBundle;
                 mBytes = (mAssetBundle.assetBundle.mainAsset as TextAsset).bytes;
+                mAssetBundle.assetBundle.Unload(false);
             }
             else
             {

@@ -27,12 +27,12 @@ CsSetPosition(p.transform, 1, 2, 3); CsSetScale(c.transform, 2, 2, 2); CsRotate(
 r = Add(c, 'UnityEngine.Renderer'); m = New('UnityEngine.Material'); x = New('UnityEngine.Texture2D', 'int', 4, 'int', 4)
 CsSetMaterial(r, m); CsSetMainTexture(m, x)
 k = CsInstantiate(p); q = CsInstantiateInParent(p, c.transform, k.transform); CsSetActive(c, false); CsDestroy(k)
-a = S(CsGetName(k), CsFindChild(k.transform, 'kid') ~= nil, q.transform.parent == k.transform, q.transform.localScale.x)
+a = S(CsGetName(k), CsFindChild(k.transform, 'kid') ~= nil, q.transform.parent == k.transform, q.transform.localScale.x, q.transform.position.y)
 function check() local R = T('UnityEngine.Renderer') return S(a, CsGetName(CsFindChild(p.transform, 'kid').gameObject),
   CsFindChild(p.transform, 'no'), c.transform.position.y, c.transform.localScale.x, c.transform.eulerAngles.y,
   CsGetComponent(c, R) == r, CsGetComponentInChildren(p, R) == r, CsGetComponent(p, R), r.material.mainTexture == x,
   c.activeSelf, CsIsNull(k), CsIsNull(p)) end",
-        "p(Clone),true,true,2,kid,nil,2,2,90,true,true,nil,true,false,true,false")]
+        "p(Clone),true,true,2,2,kid,nil,2,2,90,true,true,nil,true,false,true,false")]
     [InlineData("11 camera and ground", @"
 cam = Add(Obj('cam'), 'UnityEngine.Camera'); CsSetPosition(cam.transform, 0, 10, 0)
 local ray, P, h = CsScreenPointToRay(cam, 485, 327), T('HHPhysics'), New('UnityEngine.RaycastHit')
@@ -116,16 +116,16 @@ function OnGUI() seen = S(CsGetMousePosition().x, CsGetTouchCount(), CsGetTouchs
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port);
             Start(@"function load()
   res = CsLoad('cfg'); none = CsLoad('nothing'); loc = CSLoader('b.unity3d', false); CSLoader('gone.unity3d', false)
-  web = CSLoader('http://res.example/b.unity3d', true)
+  web = CSLoader('http://res.example/b.unity3d', true); miss = CSLoader('http://res.example/none.unity3d', true)
 end
 function check() local e = rec.events[1] local r = S(res.text, none, loc.isDone, CsGetValue(loc.mainAsset.bytes, 1),
-  CsGetValue(web.mainAsset.bytes, 2), web.error, #rec.events, e.obj, e.code) CsUnloadAsset(res) return S(r, CsIsNull(res)) end");
+  CsGetValue(web.mainAsset.bytes, 2), web.error, miss.mainAsset, miss.error ~= nil, #rec.events, e.obj, e.code) CsUnloadAsset(res) return S(r, CsIsNull(res)) end");
             Directory.CreateDirectory("Resources");
             File.WriteAllText("Resources/cfg.txt", "hello");
             File.WriteAllBytes("b.unity3d", new byte[] { 1, 2, 3 });
             TestGame.Lua("load()");
-            Assert.True(TestGame.FramesUntil(() => (bool)TestGame.Lua("web.isDone")));
-            Assert.Equal("hello,nil,true,2,6,nil,1,nil,77,true", TestGame.Lua("check()"));
+            Assert.True(TestGame.FramesUntil(() => (bool)TestGame.Lua("web.isDone and miss.isDone")));
+            Assert.Equal("hello,nil,true,2,6,nil,nil,true,1,nil,77,true", TestGame.Lua("check()"));
             NoErrors();
         }
         finally

@@ -111,6 +111,25 @@ CsSetHeroPosition(list, 20, 5, -1)
         a.mSearchLimit = 2000;
         a.SetGrid(Grid(5, 4, (2, 0), (2, 1), (2, 2), (2, 3)), 5, 4, false);
         Assert.Null(a.FindPath(new Point(0, 1), new Point(4, 1)));
+        // Row 0 is walkable like any other.
+        a.SetGrid(Grid(5, 4, (2, 1), (2, 2), (2, 3)), 5, 4, false);
+        Assert.Equal(new[] { 0, 1, 1, 1, 2, 0, 3, 1, 4, 1 }, a.FindPath(new Point(0, 1), new Point(4, 1)));
+        // Each search stays on its own: 128 searches later the same search finds the same way.
+        for (int i = 0; i < 127; i++) a.FindPath(new Point(4, 3), new Point(4, 3));
+        Assert.Equal(new[] { 0, 1, 1, 1, 2, 0, 3, 1, 4, 1 }, a.FindPath(new Point(0, 1), new Point(4, 1)));
+        // On a looping map x -1 and x 5 are cells of this row, not of the row above or below: the way is the straight diagonal.
+        a.SetGrid(Grid(5, 5, (0, 0), (1, 0), (2, 0), (3, 0), (4, 0), (0, 3), (1, 3), (4, 3)), 5, 5, true);
+        Assert.Equal(new[] { 1, 4, 2, 3, 3, 2, 4, 1 }, a.FindPath(new Point(1, 4), new Point(4, 1)));
+    }
+
+    [Fact]
+    public void ReadUtfGivesBackTheTextWithoutItsTerminator()
+    {
+        var b = new HHByteArray(8);
+        b.WriteUTF("ab");
+        b.WriteUTF("c");
+        Assert.Equal("ab", b.ReadUTF());
+        Assert.Equal("c", b.ReadUTF());
     }
 
     [Fact]

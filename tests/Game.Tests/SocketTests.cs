@@ -54,6 +54,9 @@ sock:Connect('127.0.0.1', {port}, 3000); bad:Connect('127.0.0.1', {closed}, 3000
         Assert.True(TestGame.FramesUntil(() => TestGame.Lua("codes(sock)").ToString().EndsWith("30")));
         Assert.Equal("5 9 9 hi\0", await peer);
         Assert.Equal("2 4=7:one 4=8:two 30|3|false", TestGame.Lua("codes(sock) .. '|' .. codes(bad) .. '|' .. tostring(CsSocketConnected(sock))"));
+        // The bad length closed the socket; connecting again works.
+        TestGame.Lua($"sock:Connect('127.0.0.1', {port}, 3000)");
+        Assert.True(TestGame.FramesUntil(() => TestGame.Lua("codes(sock)").ToString().EndsWith("30 2")));
         server.Stop();
     }
 

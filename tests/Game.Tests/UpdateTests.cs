@@ -45,14 +45,16 @@ public class UpdateTests : IDisposable
         new GameObject("LoginManager").AddComponent<LoginManager>().bg = new Texture2D(456, 305);
     }
 
-    [Fact]
-    public void UpdateDownloadsThePackageAndStartsItsScripts()
+    [Theory]
+    [InlineData("")]
+    [InlineData("\n")]
+    public void UpdateDownloadsThePackageAndStartsItsScripts(string listEnd)
     {
         byte[][] b = TestGame.Pack(("LuaScript.init", TestGame.Prelude + "updated = 'yes'"));
         Engine.LevelLoader = level => { if (level == 1) new GameObject("LuaManager").AddComponent<LuaManager>(); };
         LuaManager.IsInit = false;
         LuaManager.mLuaFunctionList.Clear();
-        Login(new Dictionary<string, byte[]> { [Pc + "version.bytes"] = List, [New] = Bundles.Package(("", "11", b[0]), ("", "22", b[1])) });
+        Login(new Dictionary<string, byte[]> { [Pc + "version.bytes"] = List.Concat(Encoding.UTF8.GetBytes(listEnd)).ToArray(), [New] = Bundles.Package(("", "11", b[0]), ("", "22", b[1])) });
 
         Assert.True(TestGame.FramesUntil(() => LuaManager.IsInit));
         Assert.Equal("yes", TestGame.Lua("updated"));
