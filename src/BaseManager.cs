@@ -130,7 +130,7 @@ public class BaseManager
         CsWorldToScreenPoint = WorldToScreenPoint;
         CsScreenPointToRay = ScreenPointToRay;
         CsInitObjectArr = InitObjectArr;
-        CsInitClass = InitClass2;
+        CsInitClass = LuaInitClass;
         CsSetActive = SetActive;
         CsFindChild = FindChild;
         CsGetComponent = GetComponent;
@@ -474,10 +474,10 @@ public class BaseManager
    [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int AnimationPlay(IntPtr luaState)
     {
-        Animation tRenderer = (Animation)Lua.tonetobject(luaState, 1);
-        String tMatName = LuaDLL.lua_tostring(luaState, 2);
+        Animation tAnimation = (Animation)Lua.tonetobject(luaState, 1);
+        String tClipName = LuaDLL.lua_tostring(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
-        tRenderer.Play(tMatName);
+        tAnimation.Play(tClipName);
         return 0;
     }
 
@@ -487,10 +487,10 @@ public class BaseManager
     {
         // Reads one element from a byte array passed from Lua. Index i is zero-based, so (arr, 0)
         // returns arr[0].
-        byte[] tCrypt = (byte[])Lua.tonetobject(luaState, 1);
+        byte[] tBytes = (byte[])Lua.tonetobject(luaState, 1);
         int i = (int)LuaDLL.lua_tonumber(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
-        LuaDLL.lua_pushnumber(luaState, (double)tCrypt[i]);
+        LuaDLL.lua_pushnumber(luaState, tBytes[i]);
         return 1;
     }
 
@@ -517,7 +517,7 @@ public class BaseManager
     public static int LuaGetTime(IntPtr luaState)
     {
         // Seconds since the game started, as Unity's Time.time.
-        LuaDLL.lua_pushnumber(luaState, (double)Time.time);
+        LuaDLL.lua_pushnumber(luaState, Time.time);
         return 1;
     }
 
@@ -548,9 +548,9 @@ public class BaseManager
     private static int GetKeyDown(IntPtr luaState)
     {
         // The first argument must be a boxed int holding the KeyCode value.
-        KeyCode eventType = (KeyCode)(int)Lua.tonetobject(luaState, 1);
+        KeyCode keyCode = (KeyCode)(int)Lua.tonetobject(luaState, 1);
         LuaDLL.lua_pop(luaState, 1);
-        LuaDLL.lua_pushboolean(luaState, Input.GetKeyDown(eventType));
+        LuaDLL.lua_pushboolean(luaState, Input.GetKeyDown(keyCode));
         return 1;
     }
 
@@ -634,7 +634,7 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int GetTouchCount(IntPtr luaState)
     {
-        LuaDLL.lua_pushnumber(luaState, (double)Input.touchCount);
+        LuaDLL.lua_pushnumber(luaState, Input.touchCount);
         return 1;
     }
 
@@ -685,11 +685,11 @@ public class BaseManager
 		LuaDLL.lua_pop(luaState, 3); 
 		
         GameObject tObj = UnityEngine.Object.Instantiate(tPrefab) as GameObject;
-        Transform tPT = tObj.transform;
-		tPT.parent = tParent;
-		tPT.localScale = tMe.localScale;
-		tPT.position = tMe.position;
-		tPT.localRotation = tMe.localRotation;
+        Transform tTransf = tObj.transform;
+		tTransf.parent = tParent;
+		tTransf.localScale = tMe.localScale;
+		tTransf.position = tMe.position;
+		tTransf.localRotation = tMe.localRotation;
         
 		Lua.pushnetobject(luaState, tObj);
 		return 1;
@@ -702,7 +702,7 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int Emit(IntPtr luaState)
     {
-        ParticleEmitter tPartice = (ParticleEmitter)Lua.tonetobject(luaState, 1);
+        ParticleEmitter tEmitter = (ParticleEmitter)Lua.tonetobject(luaState, 1);
         float x = (float)LuaDLL.lua_tonumber(luaState, 2);
         float y = (float)LuaDLL.lua_tonumber(luaState, 3);
         float z = (float)LuaDLL.lua_tonumber(luaState, 4);
@@ -716,7 +716,7 @@ public class BaseManager
         LuaDLL.lua_pop(luaState, 11);
 		tVector3.Set(x, y, z);
 		tVector3_2.Set(xx, yy, zz);
-        tPartice.Emit(tVector3, tVector3_2, speed, energy, color, size, rotationSpeed);
+        tEmitter.Emit(tVector3, tVector3_2, speed, energy, color, size, rotationSpeed);
         return 0;
     }
 
@@ -727,12 +727,12 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int TranslateParticle(IntPtr luaState)
     {
-        ParticleEmitter tPartice = (ParticleEmitter)Lua.tonetobject(luaState, 1);
+        ParticleEmitter tEmitter = (ParticleEmitter)Lua.tonetobject(luaState, 1);
         float xx = (float)LuaDLL.lua_tonumber(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
 
-        int tCount = tPartice.particleCount;
-        Particle[] tParticles = tPartice.particles;
+        int tCount = tEmitter.particleCount;
+        Particle[] tParticles = tEmitter.particles;
         for (int i = 0; i < tCount; i++)
         {
             tVector3 = tParticles[i].position;
@@ -740,7 +740,7 @@ public class BaseManager
             tParticles[i].position = tVector3;
         }
         // Writing the array back to the emitter is what applies the moved positions.
-        tPartice.particles = tParticles;
+        tEmitter.particles = tParticles;
         
         return 0;
     }
@@ -748,9 +748,9 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int ClearParticle(IntPtr luaState)
     {
-        ParticleEmitter tPartice = (ParticleEmitter)Lua.tonetobject(luaState, 1);
+        ParticleEmitter tEmitter = (ParticleEmitter)Lua.tonetobject(luaState, 1);
         LuaDLL.lua_pop(luaState, 1);
-        tPartice.ClearParticles();
+        tEmitter.ClearParticles();
         return 0;
     }
 
@@ -856,10 +856,10 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int GetComponent(IntPtr luaState)
     {
-        GameObject tTransf = (GameObject)Lua.tonetobject(luaState, 1);
-        Type tOName = (Type)Lua.tonetobject(luaState, 2);
+        GameObject tObj = (GameObject)Lua.tonetobject(luaState, 1);
+        Type tType = (Type)Lua.tonetobject(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
-        Component tComp = tTransf.GetComponent(tOName);
+        Component tComp = tObj.GetComponent(tType);
         if (tComp == null || tComp.Equals(null))
         {
             return 0;
@@ -885,10 +885,10 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int GetComponentInChildren(IntPtr luaState)
     {
-        GameObject tTransf = (GameObject)Lua.tonetobject(luaState, 1);
-        Type tOName = (Type)Lua.tonetobject(luaState, 2);
+        GameObject tObj = (GameObject)Lua.tonetobject(luaState, 1);
+        Type tType = (Type)Lua.tonetobject(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
-        Component tComp = tTransf.GetComponentInChildren(tOName);
+        Component tComp = tObj.GetComponentInChildren(tType);
         if (tComp == null || tComp.Equals(null))
         {
             return 0;
@@ -990,7 +990,7 @@ public class BaseManager
     private static int InitObjectArr(IntPtr luaState)
     {
         int tCount = LuaDLL.lua_gettop(luaState);
-        int tObjCount = (int)tCount / 2;
+        int tObjCount = tCount / 2;
         object[] tObjs = new object[tObjCount];
         for (int i = 0; i < tObjCount; i++)
         {
@@ -1009,7 +1009,7 @@ public class BaseManager
             }
             else if (tName == "double")
             {
-                tObjs[i] = (double)LuaDLL.lua_tonumber(luaState, i * 2 + 2);
+                tObjs[i] = LuaDLL.lua_tonumber(luaState, i * 2 + 2);
             }
             else if (tName == "float")
             {
@@ -1039,7 +1039,7 @@ public class BaseManager
     /// arguments, typically from CsInitObjectArr.
     /// </summary>
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
-    public static int InitClass2(IntPtr luaState)
+    public static int LuaInitClass(IntPtr luaState)
     {
         Type tType = (Type)Lua.tonetobject(luaState, 1);
         object[] tArgs = (object[])Lua.tonetobject(luaState, 2);
@@ -1056,8 +1056,7 @@ public class BaseManager
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int CheckStack(IntPtr luaState)
     {
-		int tCount = LuaDLL.lua_gettop(luaState);
-        return tCount;
+		return LuaDLL.lua_gettop(luaState);
     }
 
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
@@ -1106,33 +1105,33 @@ public class BaseManager
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int Set3DText(IntPtr luaState)
     {
-        UILabel tTextMesh = (UILabel)Lua.tonetobject(luaState, 1);
+        UILabel tLabel = (UILabel)Lua.tonetobject(luaState, 1);
         string tText = LuaDLL.lua_tostring(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
-        tTextMesh.text = tText;
+        tLabel.text = tText;
         return 0;
     }
 
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int Set3DTextDepth(IntPtr luaState)
     {
-        UILabel tTextMesh = (UILabel)Lua.tonetobject(luaState, 1);
+        UILabel tLabel = (UILabel)Lua.tonetobject(luaState, 1);
         int tDepth = (int)LuaDLL.lua_tonumber(luaState, 2);
         LuaDLL.lua_pop(luaState, 2);
-        tTextMesh.depth = tDepth;
+        tLabel.depth = tDepth;
         return 0;
     }
 
     /// <summary>
-    /// tOBJ is typed object, so == here only checks the reference. Equals(null) dispatches to
+    /// tObj is typed object, so == here only checks the reference. Equals(null) dispatches to
     /// UnityEngine.Object and also reports destroyed objects as null.
     /// </summary>
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     private static int IsNull(IntPtr luaState)
     {
-        object tOBJ = Lua.tonetobject(luaState, 1);
+        object tObj = Lua.tonetobject(luaState, 1);
         LuaDLL.lua_pop(luaState, 1);
-        if (tOBJ == null || tOBJ.Equals(null))
+        if (tObj == null || tObj.Equals(null))
         {
             LuaDLL.lua_pushboolean(luaState, true);
         }else
