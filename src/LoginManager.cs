@@ -94,7 +94,7 @@ public class LoginManager : MonoBehaviour
 
     IEnumerator LoadVersion()
     {
-        int loadStar = 0;
+        int loadStart = 0;
         //检查版本
         WWW www = new WWW(Config.ResUrl + "version.bytes");
         yield return www;
@@ -133,18 +133,18 @@ public class LoginManager : MonoBehaviour
         }
         if (start != -1)
         {
-            loadStar = start + 1;
+            loadStart = start + 1;
         }
         else if (baseStart != -1)
         {
-            loadStar = baseStart + 1;
+            loadStart = baseStart + 1;
 			if (Directory.Exists(Config.ResPath))
 			{
 				Directory.Delete(Config.ResPath, true);
 			}
         }
         needLoadList = new List<string>();
-        for (int i = loadStar ; i < end && Config.platform != null; i++)
+        for (int i = loadStart ; i < end && Config.platform != null; i++)
 		{
 			string[] info2 = versions[i].Split("|".ToCharArray());
 			if (info2.Length > 1 && info2 [1].Equals (MustLoad))
@@ -156,7 +156,7 @@ public class LoginManager : MonoBehaviour
 		Directory.CreateDirectory(Config.ResPath);
     
 
-		using FileStream fileSteam = File.Open(Config.ResPath + "newResList", FileMode.Append);
+		using FileStream newResListStream = File.Open(Config.ResPath + "newResList", FileMode.Append);
 
 
         for (CurrentLoadIndex = 0; CurrentLoadIndex < needLoadList.Count; CurrentLoadIndex++)
@@ -212,7 +212,7 @@ public class LoginManager : MonoBehaviour
 						resPath = fileName + "\n";
 					
 					byte[] resBytes = Encoding.UTF8.GetBytes(resPath);
-					fileSteam.Write(resBytes, 0, resBytes.Length);
+					newResListStream.Write(resBytes, 0, resBytes.Length);
 					//保存文件
 					using FileStream fileStream = new FileStream(Config.ResPath + path + "/" + fileName, FileMode.Create);
 					fileStream.Write(bytes, offset, fileSize);
@@ -231,7 +231,7 @@ public class LoginManager : MonoBehaviour
                 yield break;
 			}
         }
-		fileSteam.Close();
+		newResListStream.Close();
 		state = 2;
         asyncOperation = Application.LoadLevelAsync(1);
     }
@@ -249,9 +249,9 @@ public class LoginManager : MonoBehaviour
     {
 
         byte[] versionBt = Encoding.UTF8.GetBytes(version + "\n" + Config.BaseVersion);
-		FileStream fileSteamTemp = new FileStream(Config.DataPath + "version", FileMode.Create);
-        fileSteamTemp.Write(versionBt, 0, versionBt.Length);
-        fileSteamTemp.Close();
+		FileStream versionStream = new FileStream(Config.DataPath + "version", FileMode.Create);
+        versionStream.Write(versionBt, 0, versionBt.Length);
+        versionStream.Close();
 
         Config.Version = version;
 

@@ -116,9 +116,9 @@ end
             {
                 LuaError error = ErrorList[i];
 
-                LuaFunction luaFunciton = GetFunction("ErrorLog");
+                LuaFunction luaFunction = GetFunction("ErrorLog");
 
-                CallFunction(luaFunciton, new object[] { error.error, error.traceBack });
+                CallFunction(luaFunction, new object[] { error.error, error.traceBack });
 
             }
             ErrorList.Clear();
@@ -152,9 +152,9 @@ end
                 for (Int32 i = 0; i < fileNameBytes.Length; i++)
                     fileNameBytes[i] -= 55;
                 string fileName = Encoding.UTF8.GetString(fileNameBytes, 0, size - 8);
-                Int32 branch = BitConverter.ToInt32(fileNameBytes, size - 8);
-                Int32 branch2 = BitConverter.ToInt32(fileNameBytes, size - 4);
-                mLuaFileList[fileName] = new int[] { branch, branch2 };
+                Int32 begin = BitConverter.ToInt32(fileNameBytes, size - 8);
+                Int32 end = BitConverter.ToInt32(fileNameBytes, size - 4);
+                mLuaFileList[fileName] = new int[] { begin, end };
             } while (index < mBytes.Length);
         }
 
@@ -170,13 +170,13 @@ end
 
 			return 0;
         }
-        int[] start = mLuaFileList[fileName];
+        int[] range = mLuaFileList[fileName];
 
         try
         {
-            int size = start[1] - start[0];
+            int size = range[1] - range[0];
             byte[] tempBytes = new byte[size];
-            Array.Copy(mLuaBytes, start[0], tempBytes, 0, size);
+            Array.Copy(mLuaBytes, range[0], tempBytes, 0, size);
 
             for (Int32 i = 0; i < tempBytes.Length; i++)
                 tempBytes[i] -= 55;
