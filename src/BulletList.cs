@@ -55,8 +55,7 @@ public class BulletList : MonoBehaviour {
 
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
 	public static int LuaAddBullet(System.IntPtr luaState) {
-		int nargs;
-		nargs = 14;
+		int nargs = 14;
 		BulletList bulletList = (BulletList)Lua.tonetobject(luaState, 1);
 		int fromId = (int)LuaDLL.lua_tonumber(luaState, 2);
 		int toId = (int)LuaDLL.lua_tonumber(luaState, 3);

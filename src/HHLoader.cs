@@ -38,10 +38,10 @@ public class HHLoader {
     }
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int LuaLoader(System.IntPtr luaState) {
-        int lenum = 2;
+        int nargs = 2;
         string url = LuaDLL.lua_tostring(luaState, 1);
         bool fromWWW = LuaDLL.lua_toboolean(luaState, 2);
-        LuaDLL.lua_pop(luaState, lenum);
+        LuaDLL.lua_pop(luaState, nargs);
         HHLoader lp = new HHLoader(url, fromWWW);
         Lua.pushnetobject(luaState, lp);
         return 1;
@@ -101,11 +101,7 @@ public class HHLoader {
     }
     public void destroy() {
         if (mWWW != null) {
-            if (mWWW.error != null) {
-                mWWW.Dispose();
-            } else {
-                mWWW.Dispose();
-            }
+            mWWW.Dispose();
         } else if (mAssetBundle != null) {
             // Unload(false) frees the bundle but keeps assets already loaded from it.
             mAssetBundle.assetBundle.Unload(false);

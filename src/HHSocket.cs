@@ -48,7 +48,7 @@ public class HHSocket
 		reciveindex=0;
 	}
 	
-	public void Connect(string ip, int port, int connetTime)
+	public void Connect(string ip, int port, int connectTime)
 	{
 		this.Reset ();
 		try
@@ -66,7 +66,7 @@ public class HHSocket
 				IsConnecting = false;
 				mSocket.Close();
 			};
-			SetTimeout(connetTime, act);
+			SetTimeout(connectTime, act);
 		}
 		catch (Exception ex)
 		{
@@ -130,7 +130,7 @@ public class HHSocket
 
             sendIndex++;
             // The index wraps at 64, the table length, so the 65th message reuses entry 0.
-            sendIndex=(ushort)(sendIndex%64);
+            sendIndex=(ushort)(sendIndex%uppercrctab.Length);
             int count=mSocket.Send (byteArr.mByte, byteArr.offset, byteArr.length, SocketFlags.None);
             // A send that writes zero bytes is reported to scripts as a disconnect.
             if(count==0){
@@ -231,7 +231,7 @@ public class HHSocket
 		//判断是否读完
 		if (mSocket.Available <= 0) return;
 		// A read is capped at Int16.MaxValue bytes; a body may take several Update calls.
-		int available = Convert.ToInt16(Math.Min(mSocket.Available,Int16.MaxValue));
+		int available = Math.Min(mSocket.Available,Int16.MaxValue);
 		int length = mMsgLength > available ? available : mMsgLength;
 		mSocket.Receive(mMsg.mByte, mMsg.length, length, SocketFlags.None);
 		mMsg.AddLength(length);
@@ -241,7 +241,7 @@ public class HHSocket
             // before the index moves on.
             mMsg.JoinShort((short)(key ^ uppercrctab[reciveindex] ^ mMsg.ReadShort()));
             reciveindex++;
-            reciveindex=(ushort)(reciveindex%64);
+            reciveindex=(ushort)(reciveindex%uppercrctab.Length);
 			LuaManager.CallFunction(mLuaFunc, this, LuaEventType.ReciveData,mMsg);
 			// Calling Update again drains any further complete messages already buffered.
 			Update();
