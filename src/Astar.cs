@@ -165,8 +165,8 @@ public class Astar {
                     int gridX = tmpX + mDirection[i, 0];
                     int gridY = tmpY + mDirection[i, 1];
                     // Wrapped X values are normalised in the key, so -1 and width-1 share one record.
-                    int triKey = gridY * mGridWidth + (gridX + mGridWidth) % mGridWidth;
-                    int[] triGrid = GetCalcGrid(triKey);
+                    int nextKey = gridY * mGridWidth + (gridX + mGridWidth) % mGridWidth;
+                    int[] nextGrid = GetCalcGrid(nextKey);
                     //计算出的Grid超过地图的Y值
                     if (gridY < 0 || gridY >= mGridHeight) {
                         continue;
@@ -176,14 +176,14 @@ public class Astar {
                         // 计算grid点的评估值 = currentGrid.G + 1
                         int g = currentGrid[1] + 1;
                         // Skips cells already reached at equal or lower cost in this search.
-                        if ((triGrid[4] == mOpenNodeValue || triGrid[4] == mCloseNodeValue) && triGrid[1] <= g) {
+                        if ((nextGrid[4] == mOpenNodeValue || nextGrid[4] == mCloseNodeValue) && nextGrid[1] <= g) {
                             continue;
                         }
-                        triGrid[5] = gridX;
-                        triGrid[6] = gridY;
-                        triGrid[2] = tmpX;
-                        triGrid[3] = tmpY;
-                        triGrid[1] = g;
+                        nextGrid[5] = gridX;
+                        nextGrid[6] = gridY;
+                        nextGrid[2] = tmpX;
+                        nextGrid[3] = tmpY;
+                        nextGrid[1] = g;
 
                         //计算点的H(n) 找到x最小的一个点（注意地图是横向循环的）
                         //根据横向循环的特性 确定两个Y值（xmax,y)(xmin,y)
@@ -200,10 +200,10 @@ public class Astar {
                             estimate = System.Math.Min(h1, h2);
                         }
 
-                        triGrid[0] = g + estimate;
+                        nextGrid[0] = g + estimate;
 
-                        OpenInsert(triKey);
-                        triGrid[4] = mOpenNodeValue;
+                        OpenInsert(nextKey);
+                        nextGrid[4] = mOpenNodeValue;
                     }
                 }
 

@@ -149,34 +149,34 @@ public class PathFindManager
 
             }
            
-            int[] b = path.FindPathPointWay(pp2[way2Index], pp1[way1Index]);
-            if (b != null)
+            int[] pointWay = path.FindPathPointWay(pp2[way2Index], pp1[way1Index]);
+            if (pointWay != null)
             {
                 int lenWay1 = way1.Length;
-                int lenBWay = b.Length;
+                int lenPointWay = pointWay.Length;
                 int lenWay2 = way2.Length;
                 int width = astar.mGridWidth;
                 if (way1[lenWay1-2] < 0)
                 {
-                    Offset(b, -width);
+                    Offset(pointWay, -width);
                 }
                 else if (way1[lenWay1-2] >= width)
                 {
-                    Offset(b, width);
+                    Offset(pointWay, width);
                 }
-                if (b[lenBWay-2] < 0)
+                if (pointWay[lenPointWay-2] < 0)
                 {
                     Offset(way2, -width);
                 }
-                else if (b[lenBWay-2] >= width)
+                else if (pointWay[lenPointWay-2] >= width)
                 {
                     Offset(way2, width);
                 }
               
-                way = new int[lenWay1 + lenBWay + lenWay2];
+                way = new int[lenWay1 + lenPointWay + lenWay2];
                 Array.Copy(way1, 0, way, 0, lenWay1);
-                Array.Copy(b, 0, way, lenWay1, lenBWay);
-                Array.Copy(way2, 0, way, lenWay1 + lenBWay, lenWay2);
+                Array.Copy(pointWay, 0, way, lenWay1, lenPointWay);
+                Array.Copy(way2, 0, way, lenWay1 + lenPointWay, lenWay2);
             }
             else
             {
@@ -270,8 +270,7 @@ public class PathFindManager
 		   
             return new int[] { fromX, fromY, toP.X, toP.Y };
         }
-       int[] result = astar.FindPath(fromP, toP);
-        return result;
+       return astar.FindPath(fromP, toP);
 		
     }
     public int[] SimplifyPath(int[] path)

@@ -32,7 +32,7 @@ public class StyleManager
     LuaDLL.lua_pushstdcallcfunction(LuaManager.luaState, CsSetBackground);
     LuaDLL.lua_setglobal(LuaManager.luaState, "CsSetBackground");
 
-    CsSetCextColor = new LuaCSFunction(SetCextColor);
+    CsSetCextColor = new LuaCSFunction(SetTextColor);
     LuaDLL.lua_pushstdcallcfunction(LuaManager.luaState, CsSetCextColor);
     LuaDLL.lua_setglobal(LuaManager.luaState, "CsSetCextColor");
 
@@ -86,7 +86,7 @@ public class StyleManager
   }
 
   [MonoPInvokeCallback(typeof(LuaCSFunction))]
-  static int SetCextColor(IntPtr luaState)
+  static int SetTextColor(IntPtr luaState)
   {
     GUIStyleState style = (GUIStyleState)Lua.tonetobject(luaState, 1);
     Color color = (Color)Lua.tonetobject(luaState, 2);
