@@ -21,7 +21,7 @@ function S(...) local t = {} for i = 1, select('#', ...) do t[i] = tostring((sel
     static void NoErrors() => Assert.Equal(0.0, TestGame.Lua("#rec.errors"));
 
     [Theory]
-    [InlineData("8 scene objects", @"
+    [InlineData("scene objects", @"
 p = Obj('p'); c = Obj('c'); CsSetName(c, 'kid'); CsSetParent(c.transform, p.transform)
 CsSetPosition(p.transform, 1, 2, 3); CsSetScale(c.transform, 2, 2, 2); CsRotate(c.transform, 0, 90, 0)
 r = Add(c, 'UnityEngine.Renderer'); m = New('UnityEngine.Material'); x = New('UnityEngine.Texture2D', 'int', 4, 'int', 4)
@@ -33,14 +33,14 @@ function check() local R = T('UnityEngine.Renderer') return S(a, CsGetName(CsFin
   CsGetComponent(c, R) == r, CsGetComponentInChildren(p, R) == r, CsGetComponent(p, R), r.material.mainTexture == x,
   c.activeSelf, CsIsNull(k), CsIsNull(p)) end",
         "p(Clone),true,true,2,2,kid,nil,2,2,90,true,true,nil,true,false,true,false")]
-    [InlineData("11 camera and ground", @"
+    [InlineData("camera and ground", @"
 cam = Add(Obj('cam'), 'UnityEngine.Camera'); CsSetPosition(cam.transform, 0, 10, 0)
 local ray, P, h = CsScreenPointToRay(cam, 485, 327), T('HHPhysics'), New('UnityEngine.RaycastHit')
 a = S(CsWorldToScreenPoint(cam, 5, 0, 7)) .. ';' .. S(CsRaycast(ray).x, CsRaycast(ray).z, P.Raycast(ray, h).z) .. ';' .. S(CsRaycast2(ray))
 CsSetPosition(cam.transform, 0, -1, 0); ray = CsScreenPointToRay(cam, 485, 327)
 a = a .. ';' .. S(CsRaycast(ray), P.Raycast(ray, h), select('#', CsRaycast2(ray)))
 function check() return a end", "485,327;5,7,7;5,0,7;nil,nil,0")]
-    [InlineData("13 byte buffers", @"
+    [InlineData("byte buffers", @"
 b = New('HHByteArray', 'int', 32)
 CsByteWriteShort(b, 7); CsByteWriteInt(b, -70000); CsByteWriteByte(b, 200); CsByteWriteUTF_1(b, 'hé')
 CsByteWriteUTF_2(b, 'abcdef', 4); CsByteWriteUTF_2(b, 'x', 3); CsByteWriteByte(b, 1); CsByteJoinShort(b, 300)
@@ -49,20 +49,20 @@ a = S(CsByteGetLength(b), CsByteReadShort(b), CsByteReadShort(b), CsByteReadInt(
 CsByteJoinShort(b, -2); local y = CsByteReadbytes(b, 2); CsByteClear(b); CsByteWriteBytes(b, y)
 a = a .. ';' .. S(CsGetValue(y, 0), CsByteGetLength(b), CsByteReadShort(b))
 function check() return a end", "21,300,7,-70000,200,hé,abcd,x,true,0;254,2,-2")]
-    [InlineData("19 particles", @"
+    [InlineData("particles", @"
 pe = Add(Obj('pe'), 'UnityEngine.ParticleEmitter')
 CsEmit(pe, 1, 2, 3, 0, 1, 0, 1, 2, 1, 0); CsEmit(pe, 4, 0, 0, 0, 0, 0, 1, 2, 1, 0); CsTranslateParticle(pe, 2)
 local ps = pe.particles
 a = S(pe.particleCount, ps:GetValue(0).position.x, ps:GetValue(1).position.x, ps:GetValue(0).position.y)
 CsClearParticle(pe)
 function check() return S(a, pe.particleCount) end", "2,3,6,2,0")]
-    [InlineData("20 sound", @"
+    [InlineData("sound", @"
 local g = Obj('snd'); s = Add(g, 'UnityEngine.AudioSource'); l = Add(g, 'UnityEngine.AudioListener'); clip = New('UnityEngine.AudioClip')
 CsAudioPlayLoop(s, clip, 0.5); a = S(s.clip == clip, s.volume, s.isPlaying)
 CsAudioStopLoop(s); a = S(a, s.clip); CsAudioStop(s); a = S(a, s.isPlaying)
 CsAudioPlayOneShot(s, clip, 1); CsSetAudioListenerEnabled(l, false)
 function check() return S(a, s.isPlaying, l.enabled) end", "true,0.5,true,nil,false,true,false")]
-    [InlineData("21 GUI styles and colours", @"
+    [InlineData("GUI styles and colours", @"
 s = CsCreateGUIStyle(); x = New('UnityEngine.Texture2D', 'int', 2, 'int', 2); f = New('UnityEngine.Font')
 c = CsCreateColor(1, 0, 0, 1); local c2 = CsSetColor(c, 0, 0.5, 1, 0.25)
 CsSetBackground(s.normal, x); CsSetCextColor(s.normal, c2); CsSetClipping(s, T('UnityEngine.TextClipping').Clip)
@@ -71,18 +71,18 @@ CsSetFontStyle(s, T('UnityEngine.FontStyle').Bold); CsSetWordWrap(s, true); CsSe
 function check() local n, p = s.normal, s.padding return S(n.background == x, n.textColor.g, n.textColor.a, c.r, s.clipping,
   s.alignment, s.fontSize, s.richText, s.fontStyle, s.wordWrap, s.font == f, p.top, p.bottom, p.left, p.right) end",
         "true,0.5,0.25,1,Clip,MiddleCenter,12,true,Bold,true,true,1,2,3,4")]
-    [InlineData("23 animation", @"
+    [InlineData("animation", @"
 local g = Obj('anim'); an = Add(g, 'UnityEngine.Animation'); local st = Add(g, 'AnimationStartTime')
 st.AnimationName = 'run'; st.StartTime = 1.5; CsAnimationPlay(an, 'jump')
 function check() return S(an:IsPlaying('jump'), an:get_Item('run').time) end", "true,1.5")]
-    [InlineData("24 HP bars and labels", @"
+    [InlineData("HP bars and labels", @"
 g = Obj('hp'); local lb = Add(g, 'UILabel'); CsSetHpBar(Add(g, 'HpBar'), 0.25); CsSet3DText(lb, 'Lv 3'); CsSet3DTextDepth(lb, 7)
 function check() return S(g.transform.localScale.x, g.transform.localScale.y, lb.text, lb.depth) end", "0.25,1,Lv 3,7")]
-    public void JobThroughLua(string job, string lua, string expected)
+    public void CsFunctionsWorkThroughLua(string area, string lua, string expected)
     {
         Start(lua);
         Engine.Frame();
-        Assert.True(expected == (string)TestGame.Lua("check()"), job + ": " + TestGame.Lua("check()"));
+        Assert.True(expected == (string)TestGame.Lua("check()"), area + ": " + TestGame.Lua("check()"));
         NoErrors();
     }
 

@@ -1,4 +1,4 @@
-// Jobs 5, 6, 9 and 25: the script start in LuaManager, script errors, the reflection bridge and Lua callbacks into .NET.
+// The script start in LuaManager, script errors, the reflection bridge and Lua callbacks into .NET.
 using System;
 using System.IO;
 using UnityEngine;
