@@ -66,6 +66,13 @@ public class Astar {
 		return mCalcGrid[key];
 	}
 	
+	/// <summary>
+	/// The record key of a cell, with x wrapped once, so -1 and width-1 share one record.
+	/// </summary>
+	private int WrappedKey(int x, int y) {
+		return y * mGridWidth + (x + mGridWidth) % mGridWidth;
+	}
+	
 	/// <summary>有序插入</summary>
 	public void OpenInsert(int value) {
 		if(mOpen.Count == 0) {
@@ -164,8 +171,7 @@ public class Astar {
                 for (int i = 0; i < 8; i++) {
                     int gridX = tmpX + mDirection[i, 0];
                     int gridY = tmpY + mDirection[i, 1];
-                    // Wrapped X values are normalised in the key, so -1 and width-1 share one record.
-                    int nextKey = gridY * mGridWidth + (gridX + mGridWidth) % mGridWidth;
+                    int nextKey = WrappedKey(gridX, gridY);
                     int[] nextGrid = GetCalcGrid(nextKey);
                     //计算出的Grid超过地图的Y值
                     if (gridY < 0 || gridY >= mGridHeight) {
@@ -215,7 +221,7 @@ public class Astar {
         if (mFound) {
             var tmpX = end.X;
             var tmpY = end.Y;
-            var g = GetCalcGrid(end.Y * mGridWidth + (end.X + mGridWidth) % mGridWidth);
+            var g = GetCalcGrid(WrappedKey(end.X, end.Y));
             List<int> list = new List<int>();
             // Follows parent links from the goal back to the start, adding Y before X for each
             // cell.
@@ -225,7 +231,7 @@ public class Astar {
                 tmpX = g[2];
                 tmpY = g[3];
 
-                g = GetCalcGrid(tmpY * mGridWidth + (tmpX + mGridWidth) % mGridWidth);
+                g = GetCalcGrid(WrappedKey(tmpX, tmpY));
             }
 
             list.Add(tmpY);
